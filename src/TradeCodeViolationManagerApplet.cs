@@ -969,8 +969,7 @@ namespace Welririx.CDR.TradeLicense {
         if(!res.IsNoDataFound) {
           return true;
         }
-        // The review problem collection is loaded without a code violation filter, so any review
-        // problem at all counts as in use.
+        revProbCol.CodeViolation = Code;
         res = revProbCol.Load();
         if(!res.IsNoDataFound) {
           return true;
@@ -1411,9 +1410,8 @@ namespace Welririx.CDR.TradeLicense {
             revTypeKey = revTCVG.ReviewType.ReviewTypeKey;
           }
           int doesExist = doesReviewLinkExist(revTypeKey, (string)GetStateValue(m_groupInGrid));
-          // A result of 0 or 1 counts as no conflict here, unlike the inspection add path, which
-          // accepts only 0.
-          if(doesExist <= 1 || doesExist == revTCVG.ReviewTypeCodeViolationGroupKey) {
+          // No conflict when no link exists (0), or when the existing link is the row being edited.
+          if(doesExist == 0 || doesExist == revTCVG.ReviewTypeCodeViolationGroupKey) {
             if(revTypeKey != revTCVG.ReviewType.ReviewTypeKey) {
               revTCVG.ReviewType.ReviewTypeKey = revTypeKey;
             }
@@ -1466,7 +1464,7 @@ namespace Welririx.CDR.TradeLicense {
             inspTypeKey = inspTCVG.InspectionType.InspectionTypeKey;
           }
           int doesExist = doesInspLinkExist(inspTypeKey, (string)GetStateValue(m_groupInGrid));
-          if(doesExist <= 1 || doesExist == inspTCVG.InspectionTypeCodeViolationGroupKey) {
+          if(doesExist == 0 || doesExist == inspTCVG.InspectionTypeCodeViolationGroupKey) {
             if(inspTypeKey != inspTCVG.InspectionType.InspectionTypeKey) {
               inspTCVG.InspectionType.InspectionTypeKey = inspTypeKey;
             }

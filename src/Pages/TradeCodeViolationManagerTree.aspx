@@ -1,0 +1,4 @@
+<page>
+  <tree id="trCodeViolationTree" />
+  <container id="uccCodeViolation" />
+</page>
