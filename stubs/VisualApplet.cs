@@ -308,7 +308,10 @@ namespace Welririx.UI.Web {
         grids.ForEach(g => g.Refresh(true));
         VContext.SourceID = null;
         foreach(string field in fields.Skip(1)) {
-          res += PostField(field, grids);
+          Result posted = PostField(field, grids);
+          if(!posted.IsSuccess) {
+            OpenMessageBox(posted.Message);
+          }
         }
         foreach(EditBox box in AllControls().Select(c => c.Value).OfType<EditBox>().Where(b => b.Bind != null)) {
           string[] bind = box.Bind.Split('.', 2);
