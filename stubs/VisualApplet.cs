@@ -155,8 +155,8 @@ namespace Welririx.UI.Web {
       m_dialog = new Page(url);
       m_dialog.Title = title;
       foreach(EditBox box in m_dialog.Controls.Values.OfType<EditBox>().Where(b => b.Bind != null)) {
-        string[] bind = box.Bind.Split('.', 2);
-        box.Text = Converter.CastToString(BusinessComponent.GetBind(CompList.GetByID(bind[0]), bind[1]));
+        string prop;
+        box.Text = Converter.CastToString(BusinessComponent.GetBind(BoundComponent(box, out prop), prop));
       }
       return InitialLoad();
     }
@@ -191,6 +191,19 @@ namespace Welririx.UI.Web {
           }
         }
       }
+    }
+
+    private IEnumerable<T> Controls<T>() {
+      return AllControls().Select(c => c.Value).OfType<T>();
+    }
+
+    /// <summary>
+    /// The component in CompList that a box's bind "CompListId.Property" names, and the property.
+    /// </summary>
+    private object BoundComponent(EditBox box, out string property) {
+      string[] bind = box.Bind.Split('.', 2);
+      property = bind[1];
+      return CompList.GetByID(bind[0]);
     }
 
     protected object FindControl(string id) {
@@ -304,7 +317,7 @@ namespace Welririx.UI.Web {
         if(fields[0] == "Pick") {
           return Pick(fields.Skip(1).ToList());
         }
-        List<GridState> grids = AllControls().Select(c => c.Value).OfType<GridState>().ToList();
+        List<GridState> grids = Controls<GridState>().ToList();
         grids.ForEach(g => g.Refresh(true));
         VContext.SourceID = null;
         foreach(string field in fields.Skip(1)) {
@@ -313,9 +326,9 @@ namespace Welririx.UI.Web {
             OpenMessageBox(posted.Message);
           }
         }
-        foreach(EditBox box in AllControls().Select(c => c.Value).OfType<EditBox>().Where(b => b.Bind != null)) {
-          string[] bind = box.Bind.Split('.', 2);
-          BusinessComponent.SetBind(CompList.GetByID(bind[0]), bind[1], box.Text);
+        foreach(EditBox box in Controls<EditBox>().Where(b => b.Bind != null)) {
+          string prop;
+          BusinessComponent.SetBind(BoundComponent(box, out prop), prop, box.Text);
         }
         if(fields[0] == "Save") {
           foreach(GridState grid in grids) {
@@ -422,7 +435,7 @@ namespace Welririx.UI.Web {
       if(m_dialog != null) {
         lines.Add("dialog " + m_dialog.Title + ": " + string.Join(" | ", m_dialog.Controls.Values.OfType<EditBox>().Select(b => b.ID + "=" + b.Text + (b.ReadOnly ? " (read-only)" : ""))));
       }
-      foreach(GridState grid in AllControls().Select(c => c.Value).OfType<GridState>()) {
+      foreach(GridState grid in Controls<GridState>()) {
         lines.Add("grid " + grid.ID + ":");
         foreach(object item in (CompList.GetByID(grid.Source) as IEnumerable) ?? new object[0]) {
           lines.Add("  " + string.Join(" | ", grid.Columns.Select(c => c.ID + "=" + Show(BusinessComponent.GetBind(item, c.Bind)))));
