@@ -1009,8 +1009,9 @@ namespace Welririx.CDR.TradeLicense {
         IInspectionTypeCodeViolationGroup inspTCVG = (IInspectionTypeCodeViolationGroup)NewComponent(@"Welririx.CDR.TradeLicense.InspectionTypeCodeViolationGroup", CurrentUser);
         // Runs one transaction for every added row: each row's inspection type is resolved to a
         // key, checked against existing links for the group in the grid, then linked with its
-        // effective and expiration dates. The whole batch commits only if the last row's result is
-        // a success with data; otherwise every added link is rolled back.
+        // effective and expiration dates. A row whose type is not found stops the loop, so the
+        // batch commits only when every row's type was found; otherwise every added link is
+        // rolled back.
         IInspectionTypeCodeViolationGroupCollection inspTCVGCol = (IInspectionTypeCodeViolationGroupCollection)CompList.GetByID(m_inspCVGroupId);
         IInspectionType insType = (IInspectionType)NewComponent(@"Welririx.CDR.TradeLicense.InspectionType", CurrentUser);
         if(inspTCVG != null && inspTCVGCol != null && insType != null) {
@@ -1073,10 +1074,9 @@ namespace Welririx.CDR.TradeLicense {
                     OpenMessageBox(@"Unable to add Inspection Type. The Inspection Type " + row.Cells["gcInspectionType"].Value + @" already exists in this Code Violation Group.");
                   }
                 } else {
-                  // Only the result of the last row reaches the commit check, so a failure on an
-                  // earlier row is overwritten when a later row succeeds.
                   result = Result.NoDataFound;
                   OpenMessageBox(@"Unable to load Inspection type " + row.Cells["gcInspectionType"].Value + @" with application type " + row.Cells["gcLicenseType"].Value + @".");
+                  break;
                 }
               }
               if(result.IsSuccess && !result.IsNoDataFound) {
@@ -1182,6 +1182,7 @@ namespace Welririx.CDR.TradeLicense {
                 } else {
                   result = Result.NoDataFound;
                   OpenMessageBox("Unable to find inspection type " + row.Cells["gcInspectionType"].Value + @" with application type " + row.Cells["gcLicenseType"].Value + @".");
+                  break;
                 }
               }
               if(result.IsSuccess && !result.IsNoDataFound) {
@@ -1351,6 +1352,7 @@ namespace Welririx.CDR.TradeLicense {
                 } else {
                   result = Result.NoDataFound;
                   OpenMessageBox(@"Unable to load Review type " + row.Cells["gcReviewType"].Value + @" with application type " + row.Cells["gcLicenseType"].Value + @".");
+                  break;
                 }
               }
               if(result.IsSuccess && !result.IsNoDataFound) {
