@@ -33,7 +33,7 @@ namespace Welririx.CDR.TradeLicense {
     /// overwrite each other's popup source.
     /// </summary>
     protected string SessionPopupSource {
-      get { return ((Context)VContext).InstanceId + "_SOURCE"; }
+      get { return VContext.InstanceId + "_SOURCE"; }
     }
 
     /// <summary>
@@ -737,7 +737,7 @@ namespace Welririx.CDR.TradeLicense {
         }
       }
       if(col.Length > 0) {
-        SetValidationMessage(((GridState)gridState).ID + "!" + col, errorMessage);
+        SetValidationMessage(gridState.ID + "!" + col, errorMessage);
       }
       return result;
     }
@@ -1265,7 +1265,7 @@ namespace Welririx.CDR.TradeLicense {
       inspTCVG.InspectionType.InspectionTypeKey = typeKey;
       inspTCVG.InspectionType = inspTCVG.InspectionType;
       inspTCVG.LoadByID();
-      return (int)inspTCVG.InspectionTypeCodeViolationGroupKey;
+      return inspTCVG.InspectionTypeCodeViolationGroupKey;
     }
     #endregion
 
@@ -1563,7 +1563,7 @@ namespace Welririx.CDR.TradeLicense {
       revTCVG.ReviewType.ReviewTypeKey = typeKey;
       revTCVG.ReviewType = revTCVG.ReviewType;
       revTCVG.LoadByID();
-      return (int)revTCVG.ReviewTypeCodeViolationGroupKey;
+      return revTCVG.ReviewTypeCodeViolationGroupKey;
     }
     #endregion
     #region Operations for Linked CV Types
