@@ -317,19 +317,19 @@ namespace Welririx.CDR.TradeLicense {
 
       try {
         Page.AddCommand(new CmdResetNode(m_treeId, nodeId));
-        ICodeViolationGroupCollection apps = (ICodeViolationGroupCollection)NewComponent(@"Welririx.CDR.TradeLicense.CodeViolationGroupCollection", CurrentUser);
+        ICodeViolationGroupCollection groups = (ICodeViolationGroupCollection)NewComponent(@"Welririx.CDR.TradeLicense.CodeViolationGroupCollection", CurrentUser);
 
-        if(apps != null) {
-          res = apps.Load();
+        if(groups != null) {
+          res = groups.Load();
           // NoDataFound should be the only non-success case here.  - meaning that there 
-          // are no applications of this type available.
+          // are no code violation groups.
           if(res.IsSuccess && res != Result.NoDataFound) {
             // to generate the nodeId, node text, and the tool tip text for each tree node
             // pattern to apply for each node: [Code] - [Description].
             String text;
             String description;
             String code;
-            foreach(ICodeViolationGroup instance in apps) {
+            foreach(ICodeViolationGroup instance in groups) {
               text = "";
               description = instance.Description;
               code = instance.Code;
@@ -501,7 +501,7 @@ namespace Welririx.CDR.TradeLicense {
           group.Code = code;
           res = group.Load();
           // NoDataFound should be the only non-success case here.  - meaning that there 
-          // are no applications of this type available.
+          // is no code violation group of this code.
           if(res.IsSuccess && res != Result.NoDataFound) {
             SaveStateValue("CurrentPage", @"TradeCodeViolationGroup.aspx");
             SaveStateValue("AddOrUpdate", "Update");
