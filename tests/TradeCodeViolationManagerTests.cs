@@ -44,7 +44,7 @@ namespace Welririx.CDR.TradeLicense.Tests {
       return (long)BusinessComponent.Query("SELECT COUNT(*) FROM " + sql, values)[0][0];
     }
 
-    #region jobs
+    #region user actions
     [Fact]
     public void OpenManagerShowsTreePage() {
       Open();
@@ -168,7 +168,7 @@ namespace Welririx.CDR.TradeLicense.Tests {
     }
     #endregion
 
-    #region rules
+    #region business rules
     [Fact]
     public void ExistingGroupCodeIsRefused() {
       string shown = Run("OnCreateCVGroup", "OnSaveCVGroup | ebCvGroupCode= FIRE  | ebCvGroupDescription=Again");
